@@ -12,6 +12,8 @@ using Soneta.Workflow.BusinessObjects;
 using Soneta.Workflow.Dms;
 using Soneta.Workflow.Config;
 
+[assembly: Worker(typeof(wfExt.WysylkaPowiadomien), typeof(Task))]
+
 namespace wfExt
 {
     public static class Tools

@@ -9,6 +9,9 @@ using Soneta.Workflow.Dms;
 using Soneta.Core.DbTuples;
 using Soneta.Core;
 
+[assembly: Worker(typeof(wfExt.FunkcjaPodmienZalaczniki), typeof(BasicDocument))]
+[assembly: Worker(typeof(wfExt.FunkcjaPodmienZalaczniki), typeof(DbTuple))]
+
 namespace wfExt
 {
     class FunkcjaPodmienZalaczniki
@@ -40,7 +43,7 @@ namespace wfExt
                
         }
 
-        public bool IsVisblePodmienZalaczniki(GuidedRow row)
+        public bool IsVisiblePodmienZalaczniki(GuidedRow row)
         {
             return row is Soneta.Workflow.Dms.BasicDocument || row is Soneta.Core.DbTuples.DbTuple;
         }

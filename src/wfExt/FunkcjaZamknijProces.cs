@@ -7,6 +7,8 @@ using Soneta.CRM;
 using Soneta.Business.Db;
 using Soneta.Workflow.Dms;
 
+[assembly: Worker(typeof(wfExt.FunkcjaZamknijProces), typeof(WFWorkflow))]
+
 namespace wfExt
 {
     class FunkcjaZamknijProces

@@ -4,6 +4,8 @@ using Soneta.Business.Db;
 using Soneta.Core;
 using Soneta.Core.Ocr;
 
+[assembly: Worker(typeof(wfExt.MyOcreClass), typeof(Attachment))]
+
 namespace wfExt
 {    
     public class MyOcreClass

@@ -5,6 +5,8 @@ using Soneta.CRM;
 using Soneta.Core.DbTuples;
 using Soneta.Core.Ocr;
 
+[assembly: Worker(typeof(wfExt.ProcesInfoWorker), typeof(Soneta.Core.IDokument))]
+
 namespace wfExt
 {
     class ProcesInfoWorker

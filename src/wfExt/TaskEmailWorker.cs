@@ -10,6 +10,8 @@ using Soneta.Core.Ocr;
 using System.Net.Mail;
 using System.ComponentModel;
 
+[assembly: Worker(typeof(wfExt.TaskEmailWorker), typeof(Task))]
+
 namespace wfExt
 {
     public class TaskEmailWorker

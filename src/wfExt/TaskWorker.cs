@@ -5,6 +5,8 @@ using Soneta.CRM;
 using Soneta.Workflow;
 using Soneta.Workflow.Dms;
 
+[assembly: Worker(typeof(wfExt.TaskWorker), typeof(Task))]
+
 namespace wfExt
 {
     class TaskWorker
