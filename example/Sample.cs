@@ -116,7 +116,7 @@ namespace wfExt.Example
             return relation;
         }
 
-        public Attachment Attach(GuidedRow parent, string name, string text)
+        Attachment Attach(GuidedRow parent, string name, string text)
         {
             Attachment attachment = Add(new Attachment(parent, AttachmentType.Data) { Name = name });
             attachment.LoadFromStream(new MemoryStream(Encoding.UTF8.GetBytes(text)));
