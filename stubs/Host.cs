@@ -34,17 +34,13 @@ namespace Soneta.Business.App
             cx = cx ?? ContextFor(row);
             foreach (WorkerAttribute registration in workers.Where(w => w.DataType.IsInstanceOfType(row)))
             {
+                MethodInfo method = registration.WorkerType.GetMethods().FirstOrDefault(m => m.GetCustomAttribute<ActionAttribute>()?.Caption == caption);
+                if (method == null)
+                    continue;
                 object worker = Create(registration.WorkerType, cx);
-                foreach (MethodInfo method in registration.WorkerType.GetMethods())
-                {
-                    ActionAttribute action = method.GetCustomAttribute<ActionAttribute>();
-                    if (action == null || action.Caption != caption)
-                        continue;
-                    MethodInfo isVisible = registration.WorkerType.GetMethod("IsVisible" + method.Name);
-                    if (isVisible != null && !(bool)isVisible.Invoke(worker, new object[] { row }))
-                        continue;
+                MethodInfo isVisible = registration.WorkerType.GetMethod("IsVisible" + method.Name);
+                if (isVisible == null || (bool)isVisible.Invoke(worker, new object[] { row }))
                     return method.Invoke(worker, null);
-                }
             }
             throw new InvalidOperationException("Akcja \"" + caption + "\" nie jest dostępna dla " + row.GetType().Name);
         }
