@@ -69,7 +69,7 @@ namespace wfExt.Example
             Job(6, "Powiadomienia o zadaniach");
             Host.RunAction(s.Zadanie, "Narzędzia/Wyslij powiadmonienia");
             foreach (WiadomoscEmail e in CRMModule.GetInstance(s.Session).WiadomosciEmail)
-                Show(e.Temat, e.Od + " -> " + e.UDW + ", " + e.Tresc.Split(new[] { "<tr>" }, StringSplitOptions.None).Length + " wierszy tabeli");
+                Show(e.Temat, e.Od + " -> " + e.Do + ", " + e.Tresc.Split(new[] { "<tr>" }, StringSplitOptions.None).Length + " wierszy tabeli");
             mailBefore = ShowMail(mailBefore);
 
             Job(7, "E-mail zadania");

@@ -72,7 +72,7 @@ namespace wfExt
                 System.Diagnostics.Trace.WriteLine("Wyjatek :   " + ex, "DecyzjaExtender");
             }
 
-            if ((autoDecyzja) && (Task != null))
+            if ((autoDecyzja) && (Task != null) && (Decyzja == 0))
             {
                 try
                 {

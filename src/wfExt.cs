@@ -129,7 +129,7 @@ namespace wfExt
                         email.KontoPocztowe = crmmod.KontaPocztowe.WgNazwa["faktury@firma.example"];
                         email.Data = (DateTime)Date.Today;
                         email.Od = email.KontoPocztowe.Nazwa;
-                        email.UDW = "test@dostawca.example";
+                        email.Do = (string)o.Features["EmailPowiadomienia"];
                         email.Temat = "Zadania do wykoania w Enova";
                         email.Tresc = mesg.ToString();
                         System.Diagnostics.Trace.WriteLine("Listę zadań" + o.Name + " z adresu :" + email.KontoPocztowe, "PowiadomieniaEmail");

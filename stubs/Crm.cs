@@ -26,7 +26,7 @@ namespace Soneta.CRM
         public KontoPocztowe KontoPocztowe { get; set; }
         public DateTime Data { get; set; }
         public string Od { get; set; }
-        public string UDW { get; set; }
+        public string Do { get; set; }
         public string Temat { get; set; }
         public string Tresc { get; set; }
         public TypWiadomości TypWiadomosci { get; set; }
@@ -64,7 +64,7 @@ namespace Soneta.CRM
         public static void SendMessage(WiadomoscEmail email)
         {
             MailMessage mail = new MailMessage { From = new MailAddress(email.Od), Subject = email.Temat, Body = email.Tresc, IsBodyHtml = true };
-            AddAddresses(mail.Bcc, email.UDW);
+            AddAddresses(mail.To, email.Do ?? "");
             Send(mail, null);
         }
 

@@ -68,12 +68,14 @@ namespace wfExt.Tests
         public void Job1_SettingsAcceptOnOpeningAndHideBrak()
         {
             Assert.True(Decyzja(s.Zadanie).IsVisibleBrak);
+            Decyzja(s.Kierownik).Odrzucenie();
             CfgWFExtExtender cfg = Host.CreateExtender<CfgWFExtExtender>(Context.Empty.Clone(s.Session));
             cfg.DomyslnaAkceptacja = true;
             cfg.UkryjPrzyciskBrak = true;
             ProcesDecyzjaExtender d = Decyzja(s.Zadanie);
             Assert.Equal(1, d.Decyzja);
             Assert.False(d.IsVisibleBrak);
+            Assert.Equal(-1, Decyzja(s.Kierownik).Decyzja);
         }
 
         [Fact]
@@ -142,7 +144,7 @@ namespace wfExt.Tests
             Host.RunAction(s.Zadanie, "Narzędzia/Wyslij powiadmonienia");
             WiadomoscEmail[] mails = CRMModule.GetInstance(s.Session).WiadomosciEmail.Cast<WiadomoscEmail>().ToArray();
             Assert.Equal(2, mails.Length);
-            Assert.Equal(2, Mail().Length);
+            Assert.Equal(new[] { "To: anna@firma.example", "To: jan@firma.example" }, Mail().Select(f => File.ReadLines(f).First(l => l.StartsWith("To:"))).OrderBy(l => l));
             Assert.All(mails, m => Assert.Equal("faktury@firma.example", m.Od));
             Assert.Contains("<td>FV/12/2026</td><td>ABC</td><td>F-778/2026</td><td>Akceptacja faktury</td>", mails[0].Tresc);
             Assert.Contains("Szanowny Jan Kowalski", mails[1].Tresc);
@@ -159,6 +161,8 @@ namespace wfExt.Tests
             Assert.Contains("To: anna@firma.example, ksiegowosc@firma.example", File.ReadAllText(file));
             Assert.Equal("ZDS/2026/12/1\nKontrahent :ABC\nPrzedstawiciel :Piotr Zieliński\nRodzaj umowy: Dzierżawa\nDataWydania: 2026-12-15\n"
                 + "Numer umowy: UM/7/2026\nKP-100 | 2\nAdnotacje: Dostawa do magazynu 2\n Poprzedni opis : ", Body(file));
+            Host.RunAction(s.ZadanieSrodka, "Wyślij email");
+            Assert.Equal("jan@firma.example;ksiegowosc@firma.example", s.ZadanieSrodka.Features["PowiadomienieEmail"]);
         }
 
         [Theory]
@@ -250,6 +254,9 @@ namespace wfExt.Tests
             Assert.Equal("faktura.pdf", p.PobierzZalacznik().Name);
             cx.Set(new NavigatorContext { FocusedRow = s.Dokument.Attachments.Cast<Attachment>().ElementAt(1) });
             Assert.Null(p.AttachmentData);
+            BasicDocument pusty = new BasicDocument();
+            s.Session.AddRow(pusty);
+            Assert.Null(Host.CreateExtender<PodgladZalacznikowExtender>(Host.ContextFor(pusty)).AttachmentData2);
         }
 
         [Fact]
@@ -276,6 +283,12 @@ namespace wfExt.Tests
             Assert.Equal(true, s.Krotka.Features["WFAkceptacja"]);
             Host.RunAction(s.Dokument, "Ustaw flagę WFAkceptacja");
             Assert.Equal(false, s.Dokument.Features["WFAkceptacja"]);
+            InnyDokument inny = new InnyDokument();
+            s.Session.AddRow(inny);
+            Host.RunAction(inny, "Ustaw flagę WFAkceptacja");
+            Assert.Equal(false, inny.Features["WFAkceptacja"]);
         }
+
+        class InnyDokument : GuidedRow, Soneta.Core.IDokument { }
     }
 }

@@ -103,7 +103,7 @@ namespace wfExt
         {
             get
             {
-                return WybranyZalacznik.DataStream;
+                return WybranyZalacznik != null ? WybranyZalacznik.DataStream : null;
             }
         }
         public void Odswiez()

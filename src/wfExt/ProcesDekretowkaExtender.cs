@@ -17,7 +17,7 @@ namespace wfExt
     class ProcesDekretowkaExtender
     {
 
-        private List<WFWorkflow> proc;
+        private List<WFWorkflow> proc = new List<WFWorkflow>();
         private Soneta.Core.IDokument row;
 
         public void prepareProc() 

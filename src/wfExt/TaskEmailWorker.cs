@@ -42,14 +42,14 @@ namespace wfExt
             //jeżeli w cechach jest PowiadomienieEmail to nie wysyłaj
             if(!string.IsNullOrEmpty((string) t.Features["PowiadomienieEmail"])) return;            
 
-            DbTuple tuple = (DbTuple)t.Parent;
+            DbTuple tuple = t.Parent as DbTuple;
 
-            if (tuple.Definicja.Symbol == "ZDSN") return;
+            if (tuple != null && tuple.Definicja.Symbol == "ZDSN") return;
 
             string t_features = (string) t.Features["NumerPelny"] + Environment.NewLine
                 + "Kontrahent :" + t.Features["Kontrahent"] + Environment.NewLine
                 + "Przedstawiciel :" + t.Features["Przedstawiciel"] + Environment.NewLine;
-            string symbol = tuple.Definicja.Symbol;
+            string symbol = tuple != null ? tuple.Definicja.Symbol : null;
             if (t.Parent is DbTuple && symbol == "ZDS")
             {
                 t_features += "Rodzaj umowy: " + (string)tuple.Fields["RodzajUmowy"] + Environment.NewLine;
