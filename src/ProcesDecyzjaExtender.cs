@@ -105,8 +105,7 @@ namespace wfExt
             {
                 if ((Task != null) && (Task.WFWorkflow != null))
                 {
-                    WFWorkflow wf = Task.WFWorkflow as WFWorkflow;
-                    return wf.Tasks;
+                    return Task.WFWorkflow.Tasks;
                 }
                 else
                     return null;
@@ -319,9 +318,8 @@ namespace wfExt
 
                 if (Task != null)
                 {
-                    foreach (Row a in Task.Definition.WFTransitions)
+                    foreach (WFTransition t in Task.Definition.WFTransitions)
                     {
-                        WFTransition t = (WFTransition)a;
                         if ((t.Source == Task.Definition) && (t.GetWFTransitionCalculator(Context).IsVisible(Task)))
                         {
                             ret.Add(t);

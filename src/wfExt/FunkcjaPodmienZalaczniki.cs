@@ -37,7 +37,7 @@ namespace wfExt
 
                 if (data.BasicDocument != null)
                 {
-                    UpdateAtt(data, (Soneta.Workflow.Dms.BasicDocument)data.BasicDocument, true);                  
+                    UpdateAtt(data, data.BasicDocument, true);                  
                 }
             }
                

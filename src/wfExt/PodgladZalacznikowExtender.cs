@@ -164,8 +164,7 @@ namespace wfExt
         {
             get
             {
-                View zal = Doc.Attachments.CreateView();
-                return zal;
+                return Doc.Attachments.CreateView();
             }
         }
         

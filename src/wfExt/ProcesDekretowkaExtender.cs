@@ -27,7 +27,7 @@ namespace wfExt
             {
 
                 Task t = (Task)Context[typeof(Task)];
-                WFWorkflow prc = (WFWorkflow)t.WFWorkflow;
+                WFWorkflow prc = t.WFWorkflow;
                 System.Diagnostics.Trace.WriteLine("dodaje proces " + prc, "dekretówka");
                 if (prc != null && !al.Contains(prc)) { al.Add(prc); System.Diagnostics.Trace.WriteLine("dodany " + prc, "dekretówka"); }
                 proc = al;
@@ -46,7 +46,7 @@ namespace wfExt
                             System.Diagnostics.Trace.WriteLine("sprawdzam zadanie: " + t.Name + " ma proces " + (t.WFWorkflow != null).ToString(),  "dekretówka");
                             try
                             {
-                                WFWorkflow prc = (WFWorkflow) t.WFWorkflow;
+                                WFWorkflow prc = t.WFWorkflow;
                                 System.Diagnostics.Trace.WriteLine("dodaje proces " + prc, "dekretówka");
                                 if (prc != null && !al.Contains(prc)) { al.Add(prc); System.Diagnostics.Trace.WriteLine("dodany " + prc, "dekretówka"); }
                             }
