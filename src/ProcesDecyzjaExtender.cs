@@ -161,9 +161,9 @@ namespace wfExt
         public Object GetListNastepnyOperator()
         {
             Soneta.Business.Db.BusinessModule bm = Soneta.Business.Db.BusinessModule.GetInstance(Context.Session);
-            Soneta.Business.View x = bm.Operators.CreateView();
-            x.RowCondition &= new FieldCondition.Equal("Locked", false);
-            return x;
+            Soneta.Business.View operatory = bm.Operators.CreateView();
+            operatory.RowCondition &= new FieldCondition.Equal("Locked", false);
+            return operatory;
         }
         public bool IsVisibleDecyzja
         {

@@ -28,7 +28,7 @@ namespace wfExt
         [Context]
         public Task t { get; set; }
 
-        public void UruchomMaile()
+        public void UruchomAkceptacje()
         {
             AkceptujZadaniaAuto(t.Session);
         }

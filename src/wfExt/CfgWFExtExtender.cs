@@ -48,11 +48,11 @@ namespace wfExt
             {
                 CfgManager cfg = new CfgManager(session);
                 CfgNode root = cfg.Root.FindSubNode("wfExt", false) ?? cfg.Root.AddNode("wfExt", CfgNodeType.Node);
-                CfgNode sql = root.FindSubNode("Parametry akceptacji", false) ?? root.AddNode("Parametry akceptacji", CfgNodeType.Leaf);
+                CfgNode parametry = root.FindSubNode("Parametry akceptacji", false) ?? root.AddNode("Parametry akceptacji", CfgNodeType.Leaf);
 
-                CfgAttribute att = sql.FindAttribute(name, false);
+                CfgAttribute att = parametry.FindAttribute(name, false);
                 if (att == null)
-                    sql.AddAttribute(name, type, value);
+                    parametry.AddAttribute(name, type, value);
                 else
                     att.Value = value;
                 tr.CommitUI();
@@ -65,11 +65,11 @@ namespace wfExt
             if (root == null)
                 return def;
 
-            CfgNode sql = root.FindSubNode("Parametry akceptacji", false);
-            if (sql == null)
+            CfgNode parametry = root.FindSubNode("Parametry akceptacji", false);
+            if (parametry == null)
                 return def;
 
-            CfgAttribute att = sql.FindAttribute(name, false);
+            CfgAttribute att = parametry.FindAttribute(name, false);
             if (att == null)
                 return def;
             if (att.Value == null)

@@ -39,9 +39,9 @@ namespace wfExt
                     System.Diagnostics.Trace.WriteLine("tworzę liste procesów: " + Row, "dekretówka");
                     BusinessModule m = BusinessModule.GetInstance(Context.Session);
                     GuidedRow[] rows = (GuidedRow[])Context[typeof(GuidedRow[])];
-                    foreach (GuidedRow inv in rows)
+                    foreach (GuidedRow wiersz in rows)
                     {
-                        foreach (Task t in m.Tasks.WgParent[inv]) 
+                        foreach (Task t in m.Tasks.WgParent[wiersz]) 
                         {
                             System.Diagnostics.Trace.WriteLine("sprawdzam zadanie: " + t.Name + " ma proces " + (t.WFWorkflow != null).ToString(),  "dekretówka");
                             try

@@ -29,7 +29,7 @@ namespace wfExt
         }
 
         [Action("Wyślij email", Target = ActionTarget.Menu)]
-        public void UstawKreator()
+        public void WyslijEmailZadania()
         {
             WyslijEmail(task);
         }
