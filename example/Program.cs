@@ -11,7 +11,7 @@ using Soneta.Workflow.Dms;
 
 namespace wfExt.Example
 {
-    /// <summary>Does the host's part: loads the add-on, then runs each job on the sample data and prints what comes back.</summary>
+    /// <summary>Does the host's part: loads the add-on, then runs each action and extender on the sample data and prints what comes back.</summary>
     static class Program
     {
         static void Main()
@@ -20,7 +20,7 @@ namespace wfExt.Example
             Sample s = new Sample();
             string[] mailBefore = Directory.Exists(MailHelper.PickupDirectory) ? Directory.GetFiles(MailHelper.PickupDirectory) : new string[0];
 
-            Job(1, "Decyzja na zadaniu");
+            Section("Decyzja na zadaniu");
             ProcesDecyzjaExtender d = Host.CreateExtender<ProcesDecyzjaExtender>(Host.ContextFor(s.Zadanie));
             Show("IsVisible, Decyzja, IsVisibleBrak", d.IsVisible + ", " + d.Decyzja + ", " + d.IsVisibleBrak);
             d.Akceptacja();
@@ -32,7 +32,7 @@ namespace wfExt.Example
             Show("po Brak(): Decyzja; Description", d.Decyzja + "; " + d.Description);
             Show("bez zadania w kontekście: IsVisible", Host.CreateExtender<ProcesDecyzjaExtender>(Host.ContextFor(s.Dokument)).IsVisible);
 
-            Job(2, "Kierowanie zadania");
+            Section("Kierowanie zadania");
             Show("IsVisible Akceptacja/Odrzucenie/Decyzja/Przekaz/WyborDecyzji", d.IsVisibleAkceptacja + "/" + d.IsVisibleOdrzucenie + "/" + d.IsVisibleDecyzja + "/" + d.IsVisiblePrzekaz + "/" + d.IsVisibleWyborDecyzji);
             Show("GetListNastepnyOperator", Names(d.GetListNastepnyOperator() as IEnumerable));
             Show("NastępnyKrok", d.NastępnyKrok);
@@ -42,14 +42,14 @@ namespace wfExt.Example
             d.Akceptacja();
             Show("po Akceptacja(): NastępnyKrok", d.NastępnyKrok);
 
-            Job(3, "Kontekst procesu");
+            Section("Kontekst procesu");
             Show("TaskList", Names(d.TaskList));
             Show("PreviousManualTask; PrevDescription", d.PreviousManualTask.Name + "; " + d.PrevDescription);
             Show("PrevHeader; PrevVisible", d.PrevHeader + "; " + d.PrevVisible);
             Show("ze środka trwałego: zadanie", Host.CreateExtender<ProcesDecyzjaExtender>(Host.ContextFor(s.Srodek)).Task.Name);
             Show("z historii środka: zadanie", Host.CreateExtender<ProcesDecyzjaExtender>(Host.ContextFor(s.HistoriaSrodka)).Task.Name);
 
-            Job(4, "Ustawienia");
+            Section("Ustawienia");
             CfgWFExtExtender cfg = Host.CreateExtender<CfgWFExtExtender>(Context.Empty.Clone(s.Session));
             Show("DomyslnaAkceptacja, UkryjPrzyciskBrak (nieustawione)", cfg.DomyslnaAkceptacja + ", " + cfg.UkryjPrzyciskBrak);
             cfg.DomyslnaAkceptacja = true;
@@ -60,47 +60,47 @@ namespace wfExt.Example
             d = Host.CreateExtender<ProcesDecyzjaExtender>(Host.ContextFor(s.Zadanie));
             Show("nowo otwarte zadanie: Decyzja, IsVisibleBrak", d.Decyzja + ", " + d.IsVisibleBrak);
 
-            Job(5, "Automatyczna akceptacja");
+            Section("Automatyczna akceptacja");
             AutomatycznaAkceptacja.AkceptujZadaniaAuto(s.Session);
             foreach (Task t in BusinessModule.GetInstance(s.Session).Tasks)
                 if (t.Progress == TaskProgress.Active)
                     Show(t.Name, "Decyzja " + t.Features["Decyzja"] + ", " + t.Description);
 
-            Job(6, "Powiadomienia o zadaniach");
+            Section("Powiadomienia o zadaniach");
             Host.RunAction(s.Zadanie, "Narzędzia/Wyslij powiadmonienia");
             foreach (WiadomoscEmail e in CRMModule.GetInstance(s.Session).WiadomosciEmail)
                 Show(e.Temat, e.Od + " -> " + e.Do + ", " + e.Tresc.Split(new[] { "<tr>" }, StringSplitOptions.None).Length + " wierszy tabeli");
             mailBefore = ShowMail(mailBefore);
 
-            Job(7, "E-mail zadania");
+            Section("E-mail zadania");
             Host.RunAction(s.Zadanie, "Wyślij email");
             Show("PowiadomienieEmail", s.Zadanie.Features["PowiadomienieEmail"]);
             mailBefore = ShowMail(mailBefore);
 
-            Job(8, "Ustaw Kreator");
+            Section("Ustaw Kreator");
             Host.RunAction(s.Zadanie, "Ustaw Kreator");
             Show("WizardDefinition", s.Zadanie.WizardDefinition);
             try { Host.RunAction(s.Wprowadzenie, "Ustaw Kreator"); }
             catch (InvalidOperationException ex) { Show("bez kreatora w definicji", ex.Message); }
 
-            Job(9, "Zamknij Proces");
+            Section("Zamknij Proces");
             Host.RunAction(s.ProcesSrodka, "Zamknij Proces");
             foreach (Task t in s.ProcesSrodka.Tasks)
                 Show(t.Name, t.Progress);
             Show("IsClosed", s.ProcesSrodka.IsClosed);
 
-            Job(10, "Podmien Załączniki");
+            Section("Podmien Załączniki");
             Host.RunAction(s.Dokument, "Podmien Załączniki");
             Show("dokument", Attachments(s.Dokument));
             Show("krotka", Attachments(s.Krotka));
             Show("dokument ewidencji", Attachments(s.Ewidencja));
 
-            Job(11, "Stworz BasicDoc");
+            Section("Stworz BasicDoc");
             Attachment faktura = s.Dokument.Attachments.Cast<Attachment>().First(a => a.Name == "faktura.pdf");
             BasicDocument ocr = (BasicDocument)Host.RunAction(faktura, "Stworz BasicDoc");
             Show("nowy dokument #" + ocr.ID, Attachments(ocr));
 
-            Job(12, "Podgląd załączników");
+            Section("Podgląd załączników");
             Context cx = Host.ContextFor(s.Dokument);
             PodgladZalacznikowExtender p = Host.CreateExtender<PodgladZalacznikowExtender>(cx);
             Show("GetListZalacznikName; ZalacznikName", string.Join(", ", p.GetListZalacznikName()) + "; " + p.ZalacznikName);
@@ -120,12 +120,12 @@ namespace wfExt.Example
             Show("BiezacyZalcznik; AttachmentData; PobierzZalacznik", p.BiezacyZalcznik + "; " + p.AttachmentData.Name + "; " + p.PobierzZalacznik().Name);
             p.Odswiez();
 
-            Job(13, "Procesy dokumentu");
+            Section("Procesy dokumentu");
             ProcesDekretowkaExtender pd = Host.CreateExtender<ProcesDekretowkaExtender>(Host.ContextFor(s.Krotka));
             Show("Procesy", string.Join(", ", pd.Procesy.Select(w => "#" + w.ID + (w.IsClosed ? " (zamknięty)" : ""))));
             Show("Proces; TaskList", "#" + pd.Proces.ID + "; " + Names(pd.TaskList));
 
-            Job(14, "Informacja o procesie");
+            Section("Informacja o procesie");
             ProcesInfoWorker info = Host.CreateExtender<ProcesInfoWorker>(Host.ContextFor(s.Krotka));
             Show("SaProcesy, SaZamknieteProcesy", info.SaProcesy + ", " + info.SaZamknieteProcesy);
             Show("AktualnyProces; AktualneZadanie", "#" + info.AktualnyProces.ID + "; " + info.AktualneZadanie.Name);
@@ -133,7 +133,7 @@ namespace wfExt.Example
             Show("cecha WFAkceptacja", s.Krotka.Features["WFAkceptacja"]);
         }
 
-        static void Job(int number, string title) { Console.WriteLine(); Console.WriteLine(number + ". " + title); }
+        static void Section(string title) { Console.WriteLine(); Console.WriteLine(title); }
         static void Show(string label, object value) { Console.WriteLine("   " + label + ": " + value); }
         static string Names(IEnumerable rows) { return string.Join(", ", rows.Cast<object>().Select(r => r is Task ? ((Task)r).Name : r.ToString())); }
         static string Attachments(Row row) { return string.Join(", ", row.Attachments.Cast<Attachment>().Select(a => a.Name + " (" + a.SaveToStream().Length + " B)")); }

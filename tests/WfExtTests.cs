@@ -15,12 +15,12 @@ using Xunit;
 
 namespace wfExt.Tests
 {
-    /// <summary>Each job of ../shared/JOBS.md through the host's part, on a new sample session a test.</summary>
-    public class JobTests
+    /// <summary>The add-on's actions and extenders through the host's part, on a new sample session a test.</summary>
+    public class WfExtTests
     {
         readonly Sample s = new Sample();
 
-        public JobTests()
+        public WfExtTests()
         {
             Host.Load(typeof(CfgWFExtExtender).Assembly);
             MailHelper.PickupDirectory = Path.Combine(Path.GetTempPath(), "wfExt-tests", Guid.NewGuid().ToString());
@@ -38,7 +38,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job1_DecisionOnTask()
+        public void DecisionOnTask()
         {
             ProcesDecyzjaExtender d = Decyzja(s.Zadanie);
             d.Akceptacja();
@@ -54,7 +54,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job1_WithoutTaskInContext_IsHiddenAndDoesNothing()
+        public void WithoutTaskInContext_IsHiddenAndDoesNothing()
         {
             ProcesDecyzjaExtender d = Decyzja(s.Dokument);
             d.Akceptacja();
@@ -65,7 +65,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job1_SettingsAcceptOnOpeningAndHideBrak()
+        public void SettingsAcceptOnOpeningAndHideBrak()
         {
             Assert.True(Decyzja(s.Zadanie).IsVisibleBrak);
             Decyzja(s.Kierownik).Odrzucenie();
@@ -79,7 +79,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job2_RoutingFollowsVisibleAndRealizedTransitions()
+        public void RoutingFollowsVisibleAndRealizedTransitions()
         {
             ProcesDecyzjaExtender d = Decyzja(s.Zadanie);
             Assert.True(d.IsVisibleAkceptacja && d.IsVisibleOdrzucenie && d.IsVisibleDecyzja && d.IsVisiblePrzekaz);
@@ -95,7 +95,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job3_ProcessContext()
+        public void ProcessContext()
         {
             ProcesDecyzjaExtender d = Decyzja(s.Zadanie);
             Assert.Equal("Wprowadzenie, Rejestracja, Akceptacja faktury, Akceptacja kierownika, Weryfikacja", Names(d.TaskList));
@@ -107,14 +107,14 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job3_FromFixedAssetWorksOnItsActiveTask()
+        public void FromFixedAssetWorksOnItsActiveTask()
         {
             Assert.Same(s.ZadanieSrodka, Decyzja(s.Srodek).Task);
             Assert.Same(s.ZadanieSrodka, Decyzja(s.HistoriaSrodka).Task);
         }
 
         [Fact]
-        public void Job4_SettingsReadBackThroughNewExtender()
+        public void SettingsReadBackThroughNewExtender()
         {
             CfgWFExtExtender cfg = Host.CreateExtender<CfgWFExtExtender>(Context.Empty.Clone(s.Session));
             Assert.False(cfg.DomyslnaAkceptacja || cfg.UkryjPrzyciskBrak);
@@ -127,7 +127,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job5_AutomaticAcceptanceOfFlaggedActiveTasksOnly()
+        public void AutomaticAcceptanceOfFlaggedActiveTasksOnly()
         {
             s.Weryfikacja.Features["AutoAkceptacja"] = true;
             AutomatycznaAkceptacja.AkceptujZadaniaAuto(s.Session);
@@ -139,7 +139,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job6_TaskListEmailPerOperatorWithActiveTasks()
+        public void TaskListEmailPerOperatorWithActiveTasks()
         {
             Host.RunAction(s.Zadanie, "Narzędzia/Wyslij powiadmonienia");
             WiadomoscEmail[] mails = CRMModule.GetInstance(s.Session).WiadomosciEmail.Cast<WiadomoscEmail>().ToArray();
@@ -153,7 +153,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job7_TaskEmail()
+        public void TaskEmail()
         {
             Host.RunAction(s.Zadanie, "Wyślij email");
             Assert.Equal("anna@firma.example;ksiegowosc@firma.example", s.Zadanie.Features["PowiadomienieEmail"]);
@@ -171,7 +171,7 @@ namespace wfExt.Tests
         [InlineData("no workflow")]
         [InlineData("ZDSN")]
         [InlineData("failed send")]
-        public void Job7_NothingSentOrRecorded(string why)
+        public void TaskEmail_NothingSentOrRecorded(string why)
         {
             if (why == "already sent") s.Zadanie.Features["PowiadomienieEmail"] = "anna@firma.example";
             if (why == "Przypomnienie") s.Zadanie.Name = "Przypomnienie";
@@ -184,7 +184,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job8_SetWizardOnlyOfferedWhenDefinitionHasOne()
+        public void SetWizardOnlyOfferedWhenDefinitionHasOne()
         {
             Host.RunAction(s.Zadanie, "Ustaw Kreator");
             Assert.Equal("Kreator faktury", s.Zadanie.WizardDefinition);
@@ -192,7 +192,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job9_CloseProcess()
+        public void CloseProcess()
         {
             Host.RunAction(s.Workflow, "Zamknij Proces");
             Assert.Equal("Canceled Canceled Active Active Canceled", string.Join(" ", s.Workflow.Tasks.Cast<Task>().Select(t => t.Progress)));
@@ -200,7 +200,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job10_ReplaceAttachmentsFromDocumentDown()
+        public void ReplaceAttachmentsFromDocumentDown()
         {
             Host.RunAction(s.Dokument, "Podmien Załączniki");
             Assert.Equal("faktura.pdf, opis.txt", Names(s.Krotka));
@@ -210,7 +210,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job10_ReplaceAttachmentsFromTupleDownAndUp()
+        public void ReplaceAttachmentsFromTupleDownAndUp()
         {
             Host.RunAction(s.Krotka, "Podmien Załączniki");
             Assert.Equal("stary.pdf", Names(s.Ewidencja));
@@ -218,7 +218,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job11_OcrDocumentFromAttachment()
+        public void OcrDocumentFromAttachment()
         {
             Attachment faktura = s.Dokument.Attachments.Cast<Attachment>().First();
             BasicDocument document = (BasicDocument)Host.RunAction(faktura, "Stworz BasicDoc");
@@ -227,7 +227,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job12_AttachmentPreview()
+        public void AttachmentPreview()
         {
             Context cx = Host.ContextFor(s.Dokument);
             PodgladZalacznikowExtender p = Host.CreateExtender<PodgladZalacznikowExtender>(cx);
@@ -260,7 +260,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job13_ProcessesOfSelectedDocuments()
+        public void ProcessesOfSelectedDocuments()
         {
             ProcesDekretowkaExtender pd = Host.CreateExtender<ProcesDekretowkaExtender>(Host.ContextFor(s.Krotka));
             Assert.Equal(new[] { s.Workflow, s.Archiwum }, pd.Procesy);
@@ -273,7 +273,7 @@ namespace wfExt.Tests
         }
 
         [Fact]
-        public void Job14_ProcessInfoAndFlag()
+        public void ProcessInfoAndFlag()
         {
             ProcesInfoWorker info = Host.CreateExtender<ProcesInfoWorker>(Host.ContextFor(s.Krotka));
             Assert.True(info.SaProcesy && info.SaZamknieteProcesy);
